@@ -1,7 +1,6 @@
 using System.Net;
 using System.Threading.Tasks;
 using System;
-using BigDataClientLib.Message;
 
 namespace BigDataClientLib
 {

@@ -1,5 +1,4 @@
 using System.Net;
-using BigDataClientLib.Message;
 using System;
 using System.Collections.Generic;
 

@@ -5,7 +5,10 @@ namespace BigDataClientLib
     {
         Controller,
         HistoricalData,
-        LiveData
+        LiveData,
+        HistoryControl = Controller,
+        HistoryData = HistoricalData,
+        Tas = LiveData
     };
 
     public enum eLogMessage
@@ -13,20 +16,27 @@ namespace BigDataClientLib
         None,
         OnlyErrors,
         WarningsAndErrors,
-        All
+        All,
+        ErrorAndWarning = All,
+        Error = WarningsAndErrors,
+        OnlyError = OnlyErrors
     }
 
     public enum eObjectEncoding
     {
         JSON,
-        JSONARY
+        JSONARY,
+        Binary = JSONARY
     }
 
     public enum eQueryType
     {
         HistoricalSql,
         HistoricalArchive,
-        LiveData
+        LiveData,
+        Alien = LiveData,
+        Archive = HistoricalSql,
+        Curve = HistoricalArchive
     }
 
     public enum eResultType
@@ -44,7 +54,9 @@ namespace BigDataClientLib
     {
         Service,
         Console,
-        TasAlyser
+        TasAlyser,
+        HistoryClient,
+        Archiver
     }
 
     public enum eSocketCommandType
@@ -54,6 +66,11 @@ namespace BigDataClientLib
         UpdateAll,
         StopSingle,
         StopAll,
-        Shutdown
+        Shutdown,
+        StopDataServices = StopAll,
+        StopDataService = StopSingle,
+        GetStatus = UpdateAll,
+        GetStatusService = UpdateSingle,
+        StopAndRemoveDataService = Shutdown
     }
 }

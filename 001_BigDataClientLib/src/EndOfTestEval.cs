@@ -8,6 +8,7 @@ namespace BigDataClientLib
         public bool GetErrorList { get; set; }  // this is for having a distiction between error send back
         public bool SetErrorList { get; set; }  // from an AnalyseClient to an ArchiveClient
         public bool SetMeasurementValues { get; set; } // this variable says if data send back should replace or complend the current archive
+        public bool SetAdditionalInfo { get; set; }
 
         public EndOfTestEval()
         {

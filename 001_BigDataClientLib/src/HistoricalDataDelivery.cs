@@ -87,11 +87,11 @@ namespace BigDataClientLib
         /// <param name="startingTime"></param>
         public void StartDelivery(Selection selection, DateTime startingTime)
         {
-            // This changes the caller's Selection, and clearing the requests empties that shared
-            // list as well, which ClavisList of the data selection also points to.
+            // This changes the caller's Selection; the data selection keeps its own copy of the
+            // requests, so clearing them for the metadata polls leaves it intact.
             selection.TopN = 0;
             DataSelection = new Selection();
-            DataSelection.QuinterRequests = selection.QuinterRequests;
+            DataSelection.QuinterRequests = new List<QuinterRequest>(selection.QuinterRequests);
             DataSelection.ExportErrors = selection.ExportErrors;
             OnlyMetaData = selection;
             OnlyMetaData.QuinterRequests.Clear();

@@ -1,4 +1,3 @@
-using BigDataClientLib.Message;
 using System;
 using System.Collections.Generic;
 using System.Net;

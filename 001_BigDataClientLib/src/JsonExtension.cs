@@ -38,7 +38,7 @@ namespace BigDataClientLib
         /// <typeparam name="T">Class Type for the deserialized object.</typeparam>
         /// <param name="json">JSON as string.</param>
         /// <returns>Deserialized JSON into objectType T.</returns>
-        public static T Deserialize<T>(string json)
+        public static T Deserialize<T>(this string json)
         {
             if (string.IsNullOrEmpty(json))
             {

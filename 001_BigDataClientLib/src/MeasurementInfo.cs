@@ -43,5 +43,10 @@ namespace BigDataClientLib
         public bool ThisLast { get; set; }
 
         #endregion
+
+        public static MeasurementInfo Read(Message.ReadBytes ReadBytes, MessageHeader mh)
+        {
+            return Message.Read<MeasurementInfo>(ReadBytes, mh);
+        }
     }
 }

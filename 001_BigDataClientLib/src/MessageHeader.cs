@@ -169,7 +169,7 @@ namespace BigDataClientLib
 
                     dataOffset = lastReadPosition + 4 + 4 + nrBytesObjectName + 4 + 8 + 8 + 4 + nrBytesAdditionalInfo;
 
-                    messageHeaders.Add(new FileQuinterOffset(mh.AdditionalInfo, dataOffset, mh.TotalNrBytesOfFollowingMessage, mh.TotalNrBytesOfFollowingMessage));
+                    messageHeaders.Add(new FileQuinterOffset(mh.AdditionalInfo, dataOffset, mh.NrBytesOfFollowingMessage, mh.TotalNrBytesOfFollowingMessage));
 
                     messageHeaderSize = 8 + //4 + 4 
                                         nrBytesObjectName +

@@ -12,7 +12,7 @@ namespace BigDataClientLib
         /// </summary>
         /// <typeparam name="T">Object type to Serialize.</typeparam>
         /// <returns>Serialized Object in XML as string.</returns>
-        public static string Serialize<T>(this T value)
+        public static string Serialize<T>(T value)
         {
             if (value == null)
             {
