@@ -5,7 +5,7 @@ using System;
 using System.Collections.Generic;
 using static BigDataClientLib.UiMessage;
 
-namespace BigDataServerLib
+namespace ArchiveManager
 {
     /// <summary>
     /// Serves archive requests one at a time and keeps one open reader and one open extractor,
@@ -161,6 +161,21 @@ namespace BigDataServerLib
 
             ReleaseProcessing();
             return res;
+        }
+
+        /// <summary>
+        /// Closes the open reader and extract, so the next request loads its archive anew.
+        /// </summary>
+        public void CloseArchive()
+        {
+            WaitAndBlockProcessing();
+            if (archive_position_load.Item3.Equals(true))
+                ArchiveReader.CloseArchive();
+            if (archive_extract_load.Item2.Equals(true))
+                ArchiveExtract.CloseArchive();
+            archive_position_load = new Tuple<string, int, bool>("", 0, false);
+            archive_extract_load = new Tuple<string, bool>("", false);
+            ReleaseProcessing();
         }
 
         public void CleanNativeResources()

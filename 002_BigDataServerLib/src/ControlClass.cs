@@ -6,7 +6,6 @@ using System.Text;
 using BigDataClientLib;
 using SpaceElevatorIOWrap;
 using SpaceElevatorTypeWrap;
-using static BigDataClientLib.FunctionClass;
 
 namespace BigDataServerLib
 {

@@ -1,0 +1,113 @@
+using System.Configuration;
+using System.Net;
+using BigDataClientLib;
+using BigDataServerLib;
+using Xunit;
+
+namespace BigData.Tests
+{
+    /// <summary>
+    /// Starts a TCPServer as the service does, from the settings file its App.config names, each
+    /// server on a port of its own.
+    /// </summary>
+    internal static class TestServer
+    {
+        public const string Database = "Host=localhost;Username=bigdata;Password=bigdata;Database=bigdata";
+        private static int lastPort = 31100;
+
+        static TestServer()
+        {
+            // The test host reads no App.config of its own; this points it at the test's.
+            AppDomain.CurrentDomain.SetData("APP_CONFIG_FILE", Path.Combine(AppContext.BaseDirectory, "BigData.Tests.dll.config"));
+        }
+
+        public static string SettingsPath => ConfigurationManager.AppSettings["InstancePath"] + "ServiceSettings.xml";
+
+        public static IPEndPoint NextEndPoint()
+        {
+            return new IPEndPoint(IPAddress.Loopback, Interlocked.Increment(ref lastPort));
+        }
+
+        public static TCPServer Start(IPEndPoint endPoint, eServerType serverType = eServerType.Service, bool overrideConnections = false)
+        {
+            TCPServer.HistoryDataManagers.Clear();
+            TCPServer.HistoryControlManagers.Clear();
+            ServiceSettings settings = new ServiceSettings
+            {
+                IpAdress = "127.0.0.1",
+                IpPort = endPoint.Port,
+                OverrideConnections = overrideConnections,
+                InstancePath = SettingsPath,
+            };
+            settings.LineConfigurations.Add(new LineSettings { Line = "Line1", DatabaseConnectionsString = Database });
+            ObjectSerializer<ServiceSettings>.Serialize(settings);
+            TCPServer server = new TCPServer(serverType);
+            server.StartServer();
+            return server;
+        }
+
+        public static void WaitFor(Func<bool> condition, int milliseconds = 5000)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
+            while (!condition())
+            {
+                Assert.True(DateTime.Now < end, "timed out waiting");
+                Thread.Sleep(20);
+            }
+        }
+    }
+
+    internal class RecordingControlClient : ControlClient
+    {
+        public readonly List<HistoryDataManager> Managers = new List<HistoryDataManager>();
+        public readonly List<string> Messages = new List<string>();
+
+        public RecordingControlClient(string name, IPEndPoint endPoint) : base(name, endPoint) { }
+
+        public override void OnHistoryDataManager(HistoryDataManager historyDataManager)
+        {
+            lock (Managers) Managers.Add(historyDataManager);
+        }
+
+        public override void OnControlSocketMessage(ControlSocketMessage controlSocketMessage)
+        {
+            lock (Messages) Messages.Add(controlSocketMessage.Text);
+        }
+    }
+
+    internal class RecordingDataClient : DataClient
+    {
+        public readonly List<MeasurementInfo> NewTests = new List<MeasurementInfo>();
+        public readonly List<Tuple<string, List<MasterValueClass>, ErrorList>> Modes = new List<Tuple<string, List<MasterValueClass>, ErrorList>>();
+        public readonly List<Archive> Archives = new List<Archive>();
+        public readonly List<string> Messages = new List<string>();
+        public int Aborts;
+        public ErrorList ErrorsToSend = new ErrorList();
+
+        public RecordingDataClient(string name, IPEndPoint endPoint, eClientType clientType = eClientType.HistoricalData)
+            : base(name, endPoint, clientType) { }
+
+        public bool IsConnected => Connected();
+
+        public override void OnNewTest(MeasurementInfo measurementInfo) { lock (NewTests) NewTests.Add(measurementInfo); }
+
+        public override void OnNewMode(List<MasterValueClass> measurementValues, string mode, ErrorList errorList)
+        {
+            lock (Modes) Modes.Add(Tuple.Create(mode, measurementValues, errorList));
+        }
+
+        public override void OnNewMode(List<MasterValueClass> measurementValues, string mode, ErrorList receiveErrorList, out ErrorList setErrorList)
+        {
+            setErrorList = ErrorsToSend;
+        }
+
+        public override void OnEndOfTest(Archive archive) { lock (Archives) Archives.Add(archive); }
+
+        public override void OnAbort(Abort abort) { Interlocked.Increment(ref Aborts); }
+
+        public override void OnControlSocketMessage(ControlSocketMessage controlSocketMessage)
+        {
+            lock (Messages) Messages.Add(controlSocketMessage.Text);
+        }
+    }
+}
