@@ -2,6 +2,7 @@ using System.Configuration;
 using System.Net;
 using BigDataClientLib;
 using BigDataServerLib;
+using Npgsql;
 using Xunit;
 
 namespace BigData.Tests
@@ -44,6 +45,54 @@ namespace BigData.Tests
             TCPServer server = new TCPServer(serverType);
             server.StartServer();
             return server;
+        }
+
+        /// <summary>
+        /// Runs SQL on the measurement database with the values as positional parameters.
+        /// </summary>
+        public static void Sql(string sql, params object[] values)
+        {
+            using NpgsqlConnection connection = new NpgsqlConnection(Database);
+            connection.Open();
+            using NpgsqlCommand command = new NpgsqlCommand(sql, connection);
+            foreach (object value in values)
+                command.Parameters.Add(new NpgsqlParameter { Value = value });
+            command.ExecuteNonQuery();
+        }
+
+        public static void AddMeasurement(DateTime timeStamp, string filePath, long fileOffset, string serial)
+        {
+            Sql("INSERT INTO measurement (time_stamp, file_name, file_path, file_offset, serial) VALUES ($1, $2, $3, $4, $5)",
+                timeStamp, Path.GetFileName(filePath), filePath, (int)fileOffset, serial);
+        }
+
+        /// <summary>
+        /// Appends one measurement to an archive file as the archive reader reads it, followed by
+        /// an EndOfTest that ends it; returns the measurement's offset.
+        /// </summary>
+        public static long WriteArchive(string path, params MasterValueClass[] values)
+        {
+            using FileStream file = new FileStream(path, FileMode.Append);
+            long offset = file.Position;
+            int send(byte[] bytes, int nrBytes = 0)
+            {
+                file.Write(bytes, 0, nrBytes == 0 ? bytes.Length : nrBytes);
+                return nrBytes;
+            }
+            foreach (MasterValueClass mvc in values)
+                mvc.Send(send, mvc.Clavis.QuinterText());
+            new EndOfTest("end").Send(send);
+            return offset;
+        }
+
+        public static MasterValueClass Values(string signal, params float[] values)
+        {
+            return new MasterValueClass
+            {
+                Clavis = new Quinter("Mode1", "Mic", "P1", "Ch1", signal, "Front"),
+                Values = values,
+                TimeStamps = values.Select((_, i) => (float)i).ToArray(),
+            };
         }
 
         public static void WaitFor(Func<bool> condition, int milliseconds = 5000)
