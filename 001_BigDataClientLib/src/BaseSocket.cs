@@ -181,8 +181,10 @@ namespace BigDataClientLib
 			if (ClientSocket != null)
 			{
 				// Readable with nothing available means the peer closed. The wait is 1000
-				// microseconds.
-				if (ClientSocket.Poll(1000, SelectMode.SelectRead) && (ClientSocket.Available == 0))
+				// microseconds. The receive thread may have taken the data in between, so the
+				// state must hold on a second look too.
+				if (ClientSocket.Poll(1000, SelectMode.SelectRead) && (ClientSocket.Available == 0) &&
+					ClientSocket.Poll(1000, SelectMode.SelectRead) && (ClientSocket.Available == 0))
 				{
 					return false;
 				}

@@ -78,10 +78,6 @@ namespace BigDataServerLib
                     mSocket.ClientSocket.Close();
                     m_Thread.Join(1000);
                 }
-                if (m_Thread.IsAlive)
-                {
-                    m_Thread.Abort();
-                }
                 m_Thread = null;
                 mSocket = null;
             }
