@@ -89,6 +89,7 @@ namespace BigData.Tests
             RecordingControlClient control = new RecordingControlClient("Control", endPoint);
             data.Connect();
             control.Connect();
+            TestServer.WaitFor(() => control.Managers.Count == 1);
 
             SqlQueryConfig config = new SqlQueryConfig { ClientId = "Data", DbConnectionString = TestServer.Database };
             control.TriggerHistoricalArchiveProcessing(new SqlQueryObject(config, Window()));
