@@ -55,9 +55,6 @@ namespace BigDataServerLib
 
             MSocket = _dataSocket;
 
-            m_Thread = new Thread(new ThreadStart(ClientThreadStart));
-            m_Thread.Start();
-
             if (lineSettings.Count > 0)
             {
                 foreach (LineSettings item in lineSettings)
@@ -66,6 +63,9 @@ namespace BigDataServerLib
                 }
             }
 
+            // Started once the line settings are in place, which the first query may already need.
+            m_Thread = new Thread(new ThreadStart(ClientThreadStart));
+            m_Thread.Start();
         }
 
         public void StopControlManager()
