@@ -136,13 +136,8 @@ namespace BigData.Tests
         [Fact]
         public void ExampleReturnsTheValuesAndExits()
         {
-            DirectoryInfo output = new DirectoryInfo(AppContext.BaseDirectory);
-            string example = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "examples", "HistoricalQuery",
-                "bin", output.Parent.Name, output.Name, "HistoricalQuery.dll"));
-            ProcessStartInfo start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
-            foreach (string arg in new[] { "exec", example, endPoint.ToString(), "Line1", "2026-01-15", "2026-01-16", "Mode1,Mic,P1,Ch1,Level,Front" })
-                start.ArgumentList.Add(arg);
-            using Process process = Process.Start(start);
+            using Process process = TestServer.StartProgram("examples/HistoricalQuery",
+                endPoint.ToString(), "Line1", "2026-01-15", "2026-01-16", "Mode1,Mic,P1,Ch1,Level,Front");
 
             Assert.True(process.WaitForExit(20000));
             string printed = process.StandardOutput.ReadToEnd();

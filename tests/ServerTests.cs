@@ -33,15 +33,7 @@ namespace BigData.Tests
         [Fact]
         public void ServicePrintsItsAddressAndStopsOnCtrlC()
         {
-            DirectoryInfo output = new DirectoryInfo(AppContext.BaseDirectory);
-            string project = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "003_BigDataService"));
-            ProcessStartInfo start = new ProcessStartInfo("dotnet")
-            {
-                WorkingDirectory = project,
-                RedirectStandardOutput = true,
-            };
-            start.ArgumentList.Add(Path.Combine(project, "bin", output.Parent.Name, output.Name, "BigDataService.dll"));
-            using Process service = Process.Start(start);
+            using Process service = TestServer.StartProgram("003_BigDataService");
 
             Assert.Equal("BigDataService listens on 127.0.0.1:31001", service.StandardOutput.ReadLine());
             Process.Start("kill", "-INT " + service.Id).WaitForExit();

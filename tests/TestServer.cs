@@ -1,4 +1,5 @@
 using System.Configuration;
+using System.Diagnostics;
 using System.Net;
 using BigDataClientLib;
 using BigDataServerLib;
@@ -93,6 +94,20 @@ namespace BigData.Tests
                 Values = values,
                 TimeStamps = values.Select((_, i) => (float)i).ToArray(),
             };
+        }
+
+        /// <summary>
+        /// Starts a built program of the repository, e.g. "examples/TasHost", in its own folder.
+        /// </summary>
+        public static Process StartProgram(string folder, params string[] args)
+        {
+            DirectoryInfo output = new DirectoryInfo(AppContext.BaseDirectory);
+            string project = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", folder));
+            ProcessStartInfo start = new ProcessStartInfo("dotnet") { WorkingDirectory = project, RedirectStandardOutput = true };
+            start.ArgumentList.Add(Path.Combine(project, "bin", output.Parent.Name, output.Name, Path.ChangeExtension(Path.GetFileName(Directory.GetFiles(project, "*.csproj")[0]), ".dll")));
+            foreach (string arg in args)
+                start.ArgumentList.Add(arg);
+            return Process.Start(start);
         }
 
         public static void WaitFor(Func<bool> condition, int milliseconds = 5000)
