@@ -124,18 +124,12 @@ namespace BigData.Tests
     internal class RecordingControlClient : ControlClient
     {
         public readonly List<HistoryDataManager> Managers = new List<HistoryDataManager>();
-        public readonly List<string> Messages = new List<string>();
 
         public RecordingControlClient(string name, IPEndPoint endPoint) : base(name, endPoint) { }
 
         public override void OnHistoryDataManager(HistoryDataManager historyDataManager)
         {
             lock (Managers) Managers.Add(historyDataManager);
-        }
-
-        public override void OnControlSocketMessage(ControlSocketMessage controlSocketMessage)
-        {
-            lock (Messages) Messages.Add(controlSocketMessage.Text);
         }
     }
 
