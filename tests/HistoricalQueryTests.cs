@@ -27,6 +27,7 @@ namespace BigData.Tests
         public void Dispose()
         {
             server.StopServer();
+            TestServer.Sql("DELETE FROM measurement WHERE file_path = $1", archivePath);
             File.Delete(archivePath);
         }
 
@@ -157,7 +158,10 @@ namespace BigData.Tests
             delivery.PullFrequency = TimeSpan.FromMilliseconds(500);
             TestServer.AddMeasurement(DateTime.Now.AddSeconds(-1), archivePath, 0, "SN1");
 
-            delivery.StartDelivery(Window(Level), DateTime.Now.AddMinutes(-1));
+            Selection selection = new Selection();
+            selection.QuinterRequests.Add(new QuinterRequest { Quinter = Level });
+
+            delivery.StartDelivery(selection, DateTime.Now.AddMinutes(-1));
             TestServer.WaitFor(() => delivered.Count == 1, 15000);
             TestServer.AddMeasurement(DateTime.Now.AddSeconds(-1), archivePath, 0, "SN2");
             TestServer.WaitFor(() => delivered.Count == 2, 15000);

@@ -32,9 +32,10 @@ namespace BigDataClientLib
         private void PollServer(bool FirstLight = false)
         {
             //getting meta data to find measurements
-            OnlyMetaData.DateFrom = OnlyMetaData.DateUntil.Subtract(Overlap);
             if (FirstLight)
                 OnlyMetaData.DateFrom = StartingTime;
+            else
+                OnlyMetaData.DateFrom = OnlyMetaData.DateUntil.Subtract(Overlap);
             OnlyMetaData.DateUntil = DateTime.Now; // To prevent breaks in the data delivery
 
             List<Archive> listMetaData = dataGetter.GetData(OnlyMetaData);
