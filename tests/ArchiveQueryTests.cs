@@ -83,7 +83,7 @@ namespace BigData.Tests
         [Fact]
         public void ShutdownCommandEndsTheDataClient()
         {
-            try { TestServer.WaitFor(() => TCPServer.HistoryDataManagers.Count == 1); } catch (Exception) { Assert.Fail(string.Join(",", TCPServer.HistoryDataManagers.Select(m => m.Name + m.IsMarkedForDeletion)) + "|" + string.Join(",", TCPServer.HistoryControlManagers.Select(m => m.Name))); }
+            TestServer.WaitFor(() => TCPServer.HistoryDataManagers.Count == 1);
 
             control.TriggerCommand(new ControlSocketCommand("Data", eSocketCommandType.Shutdown));
 

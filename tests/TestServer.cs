@@ -145,7 +145,18 @@ namespace BigData.Tests
         public RecordingDataClient(string name, IPEndPoint endPoint, eClientType clientType = eClientType.HistoricalData)
             : base(name, endPoint, clientType) { }
 
-        public bool IsConnected => Connected();
+        /// <summary>
+        /// Read from the test's thread while the client's own thread may be closing the socket;
+        /// a socket closed in between is not connected.
+        /// </summary>
+        public bool IsConnected
+        {
+            get
+            {
+                try { return Connected(); }
+                catch (ObjectDisposedException) { return false; }
+            }
+        }
 
         public override void OnNewTest(MeasurementInfo measurementInfo) { lock (NewTests) NewTests.Add(measurementInfo); }
 
