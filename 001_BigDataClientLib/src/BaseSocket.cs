@@ -180,11 +180,11 @@ namespace BigDataClientLib
 		{
 			if (ClientSocket != null)
 			{
-				// Readable with nothing available means the peer closed. The wait is 1000
-				// microseconds. The receive thread may have taken the data in between, so the
-				// state must hold on a second look too.
-				if (ClientSocket.Poll(1000, SelectMode.SelectRead) && (ClientSocket.Available == 0) &&
-					ClientSocket.Poll(1000, SelectMode.SelectRead) && (ClientSocket.Available == 0))
+				// Readable with nothing available means the peer closed, and a closed socket stays
+				// so. The looks do not wait: a look that waited for data would wake with the
+				// receive thread and lose the bytes to it, so the state must also hold twice.
+				if (ClientSocket.Poll(0, SelectMode.SelectRead) && (ClientSocket.Available == 0) &&
+					ClientSocket.Poll(0, SelectMode.SelectRead) && (ClientSocket.Available == 0))
 				{
 					return false;
 				}
