@@ -132,6 +132,12 @@ namespace BigData.Tests
             Assert.False(stored.CompareQuinter(new Quinter("*", "Mic", "P1", "Ch2", "Level", "Front")));
             Assert.False(new Quinter("*", "*", "*", "*", "*", "*").CompareQuinter(stored));
             Assert.False(stored.CompareQuinter(null));
+            // equality is exact and both ways, with one hash code for equal quinters
+            Quinter wildcard = new Quinter("*", "Mic", "P1", "?", "Level", "Front");
+            Assert.False(stored.Equals(wildcard) || wildcard.Equals(stored));
+            Quinter same = new Quinter("Mode1", "Mic", "P1", "Ch1", "Level", "Front");
+            Assert.True(stored == same);
+            Assert.Equal(stored.GetHashCode(), same.GetHashCode());
         }
 
         [Fact]

@@ -126,6 +126,15 @@ namespace BigData.Tests
         }
 
         [Fact]
+        public void ConnectReturnsWhenTheServerIsDownAndReconnectingIsOff()
+        {
+            RecordingDataClient client = new RecordingDataClient("Alone", TestServer.NextEndPoint());
+
+            Assert.True(Task.Run(client.Connect).Wait(5000));
+            client.Disconnect();
+        }
+
+        [Fact]
         public void AutoReconnectingClientConnectsOnceTheServerIsUp()
         {
             IPEndPoint endPoint = TestServer.NextEndPoint();

@@ -44,6 +44,8 @@ namespace BigDataClientLib
         /// </summary>
         protected void ConnectSocket()
         {
+            // The socket of an earlier attempt, failed or dropped, is closed before it is replaced.
+            socket?.Close();
             socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             socket.Connect(IPEndPoint);
             baseSocket = new BaseSocket(socket);
@@ -65,8 +67,8 @@ namespace BigDataClientLib
             thread = new Thread(ReconOfServerCommunication);
             active = true;
             thread.Start();
-            // Blocks the caller until the first ConnectSocket succeeds. If that attempt throws and
-            // reconnecting is off, the event is never set and this call does not return.
+            // Blocks the caller until the first ConnectSocket succeeds, or until the thread gives up
+            // without a connection (the attempt failed and reconnecting is off, or Disconnect).
             ConnectionEstablished.WaitOne();
         }
 
@@ -91,6 +93,11 @@ namespace BigDataClientLib
             catch (Exception e)
             {
                 ErrorLog(e);
+            }
+            finally
+            {
+                // Closed also when Shutdown threw on a socket that is no longer connected.
+                socket?.Close();
             }
         }
 
@@ -122,11 +129,13 @@ namespace BigDataClientLib
         {
             // Runs at least one attempt (i == 0), and keeps going only while reconnecting is on
             // and Disconnect has not cleared active.
+            bool established = false;
             for (int i = 0; (active && (i == 0 || AutoReconnect.Item1)); i++)
             {
                 try
                 {
                     ConnectSocket();
+                    established = true;
                     ConnectionEstablished.Set();
                     serverCommunication();
                 }
@@ -149,6 +158,9 @@ namespace BigDataClientLib
                 if (AutoReconnect.Item1)
                     Thread.Sleep(AutoReconnect.Item2);
             }
+            // Releases a Connect that still waits for a connection that no attempt will bring.
+            if (!established)
+                ConnectionEstablished.Set();
         }
 
         /// <summary>

@@ -41,13 +41,16 @@ namespace BigDataClientLib
 
             controlClient.TriggerHistoricalArchiveProcessing(sqlQueryObject);
 
-            // Released after the last measurement or by the 10 s timer, whichever comes first.
+            // Released after the last measurement or by the timer after 10 s without progress.
             finishEvent.WaitOne();
+            newClient.InitiatedProcessing.Dispose();
 
             controlClient.TriggerCommand(new ControlSocketCommand(newClient.ClientName, eSocketCommandType.Shutdown));
             controlClient.Disconnect();
 
-            return newClient.MeasurementList;
+            // A copy, so that an archive that still arrives after the timer does not change it.
+            lock (newClient.MeasurementList)
+                return new List<Archive>(newClient.MeasurementList);
         }
 
         private class CustomDataClient : DataClient
@@ -64,8 +67,8 @@ namespace BigDataClientLib
 
                 InitiatedProcessing = new System.Timers.Timer();
                 InitiatedProcessing.Elapsed += NotStarted;
-                // Set fires on every 10 s interval, so a query that takes longer returns whatever
-                // has been collected so far.
+                // Fires when 10 s pass without a HistoricalDataQueryInfo: the processing did not
+                // start, or it stopped; each one restarts it.
                 InitiatedProcessing.Interval = 10000; //in milliseconds
                 InitiatedProcessing.Enabled = true;
             }
@@ -77,11 +80,14 @@ namespace BigDataClientLib
 
             public override void OnEndOfTest(Archive archive)
             {
-                MeasurementList.Add(archive);
+                lock (MeasurementList)
+                    MeasurementList.Add(archive);
             }
 
             public override void OnHistoricalDataQueryInfo(HistoricalDataQueryInfo historicalDataQueryInfo)
             {
+                InitiatedProcessing.Stop();
+                InitiatedProcessing.Start();
                 // Finished when the index reaches the count, e.g. Index 5 of NrOfMeasurements 5.
                 if (historicalDataQueryInfo.Index == historicalDataQueryInfo.NrOfMeasurements)
                     FinishEvent.Set();

@@ -69,7 +69,7 @@ namespace BigDataClientLib
 
 			try
 			{
-				using (FileStream reader = new FileStream(filename, FileMode.Open))
+				using (FileStream reader = new FileStream(filename, FileMode.Open, FileAccess.Read))
 				{
 					try
 					{

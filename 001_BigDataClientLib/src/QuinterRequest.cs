@@ -140,9 +140,14 @@ namespace BigDataClientLib
             return false;
         }
 
+        /// <summary>
+        /// All six fields alike, as GetHashCode needs; the wildcard match is CompareQuinter.
+        /// </summary>
         public override bool Equals(object obj)
         {
-            return CompareQuinter(obj as Quinter);
+            return obj is Quinter quinter && Mode == quinter.Mode && Instrument == quinter.Instrument &&
+                InstrumentParam == quinter.InstrumentParam && Channel == quinter.Channel &&
+                Signal == quinter.Signal && Location == quinter.Location;
         }
 
         public override int GetHashCode()
