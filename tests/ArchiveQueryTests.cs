@@ -1,6 +1,7 @@
 using System.Net;
 using BigDataClientLib;
 using BigDataServerLib;
+using SpaceElevatorTypeWrap;
 using Xunit;
 
 namespace BigData.Tests
@@ -78,6 +79,40 @@ namespace BigData.Tests
 
             Assert.Empty(data.Archives[0].Data);
             Assert.Contains("The measurement value cannot be delivered because the archive could not be found at the following location: " + missing, data.Messages);
+        }
+
+        [Fact]
+        public void KeyWithoutCurveOffsetLeavesTheNextRequestToTheCurves()
+        {
+            Quinter speed = TestServer.Values("Speed").Clavis;
+            Archive archive = new Archive(new MeasurementInfo { PkIdent = 1, FilePath = archivePath },
+                new List<MasterValueClass> { TestServer.Values("Speed", 50) }, null);
+            // an offset for Peak only, so Level is read from the archive at its file offset
+            archive.QuinterOffsets.Add(new QuinterArchiveOffset { QuinterRequest = new Quinter("Mode1", "Mic", "P1", "Ch1", "Peak", "Front") });
+            archive.QuinterRequests.AddRange(new[] { Level, speed });
+            data.ClavisList.Add(new QuinterRequest { Quinter = Level });
+            data.ClavisList.Add(new QuinterRequest { Quinter = speed });
+
+            control.TriggerHistoricalArchiveProcessing(new ArchiveQueryObject { ClientId = "Data", Archives = { archive } });
+
+            TestServer.WaitFor(() => data.Archives.Count == 1);
+            Assert.Equal(new[] { "Level", "Speed" }, data.Archives[0].Data.Select(d => d.Clavis.Signal));
+        }
+
+        [Fact]
+        public void ArchiveThatCannotBeReadLeavesTheArchivesToTheNextQuery()
+        {
+            string unreadable = archivePath + ".old";
+            File.WriteAllText(unreadable, "0001");
+
+            control.TriggerHistoricalArchiveProcessing(new ArchiveQueryObject { ClientId = "Data", Archives = { new Archive { Info = new MeasurementInfo { FilePath = unreadable } } } });
+
+            TestServer.WaitFor(() => { lock (data.Messages) return data.Messages.Any(m => m.Contains("' failed: ")); });
+            // the next query runs on a thread of its own
+            Thread next = new Thread(() => TCPServer.ArchiveManager.FetchData(archivePath, 0, new QuinterRequest { Quinter = Level }, new Mastervalue())) { IsBackground = true };
+            next.Start();
+            Assert.True(next.Join(5000));
+            File.Delete(unreadable);
         }
 
         [Fact]

@@ -135,6 +135,22 @@ namespace BigData.Tests
         }
 
         [Fact]
+        public void StopServerEndsTheReadOfAConnectionRequest()
+        {
+            IPEndPoint endPoint = TestServer.NextEndPoint();
+            TCPServer server = TestServer.Start(endPoint);
+            using TcpClient silent = new TcpClient();
+            silent.Connect(endPoint);
+            // the server accepts the socket and waits for its connection request
+            Thread.Sleep(500);
+
+            server.StopServer();
+
+            // readable without data: the server has closed the socket
+            Assert.True(silent.Client.Poll(5000000, SelectMode.SelectRead));
+        }
+
+        [Fact]
         public void AutoReconnectingClientConnectsOnceTheServerIsUp()
         {
             IPEndPoint endPoint = TestServer.NextEndPoint();

@@ -72,8 +72,9 @@ namespace ArchiveManager
             { mut.WaitOne(); }
             catch (System.Threading.AbandonedMutexException)
             {
+                // The wait has given this thread the mutex that another thread left, so it is kept
+                // and released as usual.
                 UiMessage.Display("", "Mutex Reset, potential Previous Processing Error Detected.", UiMessage.eType.Error, true);
-                mut = new System.Threading.Mutex();
             }
         }
 
@@ -99,16 +100,21 @@ namespace ArchiveManager
             WaitAndBlockProcessing();
             bool returningValue;
 
-            bool readerOpen = LoadArchiveReader(ArchivePath, position);
-            if (readerOpen)
-                returningValue = ArchiveReader.FetchData(quinterRequest, mastervalue);
-            else
+            try
             {
-                UiMessage.Display("", ArchivePath + " at " + position + " could not be opened.", UiMessage.eType.Error, true);
-                returningValue = false;
+                bool readerOpen = LoadArchiveReader(ArchivePath, position);
+                if (readerOpen)
+                    returningValue = ArchiveReader.FetchData(quinterRequest, mastervalue);
+                else
+                {
+                    UiMessage.Display("", ArchivePath + " at " + position + " could not be opened.", UiMessage.eType.Error, true);
+                    returningValue = false;
+                }
             }
-
-            ReleaseProcessing();
+            finally
+            {
+                ReleaseProcessing();
+            }
             return returningValue;
         }
 
@@ -117,16 +123,21 @@ namespace ArchiveManager
             WaitAndBlockProcessing();
             List<BigDataClientLib.Quinter> returningValue;
 
-            bool readerOpen = LoadArchiveReader(ArchivePath, position);
-            if (readerOpen)
-                returningValue = ArchiveReader.FetchIndex();
-            else
+            try
             {
-                UiMessage.Display("", ArchivePath + " at " + position + " could not be opened.", UiMessage.eType.Error, true);
-                returningValue = new List<Quinter>();
+                bool readerOpen = LoadArchiveReader(ArchivePath, position);
+                if (readerOpen)
+                    returningValue = ArchiveReader.FetchIndex();
+                else
+                {
+                    UiMessage.Display("", ArchivePath + " at " + position + " could not be opened.", UiMessage.eType.Error, true);
+                    returningValue = new List<Quinter>();
+                }
             }
-
-            ReleaseProcessing();
+            finally
+            {
+                ReleaseProcessing();
+            }
             return returningValue;
         }
 
@@ -135,31 +146,42 @@ namespace ArchiveManager
             WaitAndBlockProcessing();
             bool returningValue;
 
-            // Curves are read through ArchiveExtract keyed only by path. The position appears only
-            // in the error message.
-            bool readerOpen = LoadArchiveExtract(ArchivePath);
-            if (readerOpen)
-                returningValue = ArchiveExtract.FetchCurve(quinterRequest, curve_offset, mastervalue);
-            else
+            try
             {
-                UiMessage.Display("", ArchivePath + " at " + position + " could not be opened.", UiMessage.eType.Error, true);
-                returningValue = false;
+                // Curves are read through ArchiveExtract keyed only by path. The position appears
+                // only in the error message.
+                bool readerOpen = LoadArchiveExtract(ArchivePath);
+                if (readerOpen)
+                    returningValue = ArchiveExtract.FetchCurve(quinterRequest, curve_offset, mastervalue);
+                else
+                {
+                    UiMessage.Display("", ArchivePath + " at " + position + " could not be opened.", UiMessage.eType.Error, true);
+                    returningValue = false;
+                }
             }
-
-            ReleaseProcessing();
+            finally
+            {
+                ReleaseProcessing();
+            }
             return returningValue;
         }
 
         public bool FetchInfoIndex(string ArchivePath, ArchiveIndex Index)
         {
             WaitAndBlockProcessing();
-            // This call does not go through LoadArchiveReader, so the cached open state is left
-            // unchanged.
-            bool res = ArchiveReader.FetchInfoIndex(ArchivePath, Index);
-            if (!res)
-                UiMessage.Display("", ArchivePath + " could not be opened.", UiMessage.eType.Error, true);
-
-            ReleaseProcessing();
+            bool res;
+            try
+            {
+                // This call does not go through LoadArchiveReader, so the cached open state is left
+                // unchanged.
+                res = ArchiveReader.FetchInfoIndex(ArchivePath, Index);
+                if (!res)
+                    UiMessage.Display("", ArchivePath + " could not be opened.", UiMessage.eType.Error, true);
+            }
+            finally
+            {
+                ReleaseProcessing();
+            }
             return res;
         }
 
@@ -169,13 +191,19 @@ namespace ArchiveManager
         public void CloseArchive()
         {
             WaitAndBlockProcessing();
-            if (archive_position_load.Item3.Equals(true))
-                ArchiveReader.CloseArchive();
-            if (archive_extract_load.Item2.Equals(true))
-                ArchiveExtract.CloseArchive();
-            archive_position_load = new Tuple<string, int, bool>("", 0, false);
-            archive_extract_load = new Tuple<string, bool>("", false);
-            ReleaseProcessing();
+            try
+            {
+                if (archive_position_load.Item3.Equals(true))
+                    ArchiveReader.CloseArchive();
+                if (archive_extract_load.Item2.Equals(true))
+                    ArchiveExtract.CloseArchive();
+                archive_position_load = new Tuple<string, int, bool>("", 0, false);
+                archive_extract_load = new Tuple<string, bool>("", false);
+            }
+            finally
+            {
+                ReleaseProcessing();
+            }
         }
 
         public void CleanNativeResources()

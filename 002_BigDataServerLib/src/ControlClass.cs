@@ -87,12 +87,15 @@ namespace BigDataServerLib
 
                 int MasterValueCount = 0;
 
+                // The live source is disposed in the finally below, also when the exchange throws.
+                try
+                {
                 // The protocol loop runs once per request. Each request is answered with zero or
                 // more MasterValueClass messages followed by exactly one EndOfData. The client's
                 // next header then decides whether another request follows or evaluation begins.
                 // That header is read before the Eval blocks below run, so they consume it as
                 // their own header.
-                while (MessageHeader.MessageObjectName.Equals("QuinterRequest"))
+                while (MessageHeader.MessageObjectName == "QuinterRequest")
                 {
                     TL = new TimerLogging(new System.TimeSpan(0, 0, 2), "Unexpected Duration: Quinter Request Receving.", UiMessage.eType.Warning);
                     QuinterRequest QuinterRequest = global::BigDataClientLib.QuinterRequest.Read(dSocket.Read, MessageHeader);
@@ -125,6 +128,7 @@ namespace BigDataServerLib
                                         // If the archive file is missing, this key is skipped
                                         // without a "not found" warning. The other keys in the
                                         // list are still processed.
+                                        mv.Dispose();
                                         continue;
                                     }
 
@@ -135,11 +139,8 @@ namespace BigDataServerLib
                                     }
                                     else
                                     {
-                                        // This switches queryType to Archive for the remaining
-                                        // keys and for every later request in the loop, and the
-                                        // switch is never reversed. The error-list and evaluation
-                                        // branches further down also see Archive, not Curve.
-                                        queryType = eQueryType.Archive;
+                                        // A key without a curve offset is read from the archive;
+                                        // the other keys and later requests stay Curve queries.
                                         found = FetchData(archive.Info.FilePath, archive.Info.FileOffset, new QuinterRequest(clavis, QuinterRequest.DataTransformation, QuinterRequest.ExportLimits), mv);
                                     }
                                 }
@@ -172,13 +173,14 @@ namespace BigDataServerLib
                             }
                             mvc.Send(dSocket.Send, mvc.Clavis.QuinterText());
                             if (TCPServer.ServerType == eServerType.Archiver) Console.WriteLine("Transmit " + mvc.Clavis.QuinterText());
-                            // The native value is released only after a successful send. Values
-                            // that were not found are not disposed here.
+                            // The native value is released after the send; a value that was not
+                            // found is released below.
                             mv.Dispose();
                             MasterValueCount += 1;
                         }
                         else
                         {
+                            mv.Dispose();
                             // Missing keys are reported for archive and curve queries only. Live
                             // Alien lookups fail silently.
                             if (queryType != eQueryType.Alien) UiMessage.Display(clientId, "Clavis not found in Measurement: " + clavis.QuinterText(), UiMessage.eType.Warning, true);
@@ -249,7 +251,7 @@ namespace BigDataServerLib
                         MessageHeader = MessageHeader.Read(dSocket.Read);
                         // Values keep arriving until a header names a different object. That
                         // header must belong to the closing EndOfData, which is read next.
-                        while (MessageHeader.MessageObjectName.Equals("MasterValueClass"))
+                        while (MessageHeader.MessageObjectName == "MasterValueClass")
                         {
                             MasterValueClass MasterValueClass = global::BigDataClientLib.MasterValueClass.Read(dSocket.Read, MessageHeader, false, true);
                             // Set a Mesurement Value.
@@ -308,7 +310,7 @@ namespace BigDataServerLib
                     {
                         int c = 0;
                         MessageHeader = MessageHeader.Read(dSocket.Read);
-                        while (MessageHeader.MessageObjectName.Equals("MasterValueClass"))
+                        while (MessageHeader.MessageObjectName == "MasterValueClass")
                         {
                             MasterValueClass MasterValueClass = global::BigDataClientLib.MasterValueClass.Read(dSocket.Read, MessageHeader, false, true);
                             // Set a Mesurement Value.
@@ -338,9 +340,13 @@ namespace BigDataServerLib
                     }
                 }
 
-                // clean up.
-                if (Alien != null) Alien.Dispose();
                 return true;
+                }
+                finally
+                {
+                    // clean up.
+                    if (Alien != null) Alien.Dispose();
+                }
             }
             else return false;
         }

@@ -76,7 +76,8 @@ namespace BigDataServerLib
                 if (mSocket.ClientSocket.Connected)
                 {
                     mSocket.ClientSocket.Close();
-                    m_Thread.Join(1000);
+                    // The reading thread stops itself from its handler and does not wait for itself.
+                    if (m_Thread != Thread.CurrentThread) m_Thread?.Join(1000);
                 }
                 m_Thread = null;
                 mSocket = null;
@@ -93,7 +94,7 @@ namespace BigDataServerLib
                 {
                     MessageHeader messageH = MessageHeader.Read(new Message.ReadBytes(MSocket.Read));
                     if (messageH.MessageObjectName is null) { MessageHeaderEmpty++;
-                        if (MessageHeaderEmpty > 5) { isConnected = false; Display(this.Name, "Received empty Message Header from control client '" + this.Name + "': Terminating", eType.Exception, true); } }
+                        if (MessageHeaderEmpty > 5) { isConnected = false; IsMarkedForDeletion = true; Display(this.Name, "Received empty Message Header from control client '" + this.Name + "': Terminating", eType.Exception, true); } }
 
                     if (messageH.MessageObjectName == "ControlSocketCommand")
                     {

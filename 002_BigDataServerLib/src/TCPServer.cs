@@ -19,6 +19,7 @@ namespace BigDataServerLib
         private TcpListener? m_server = null;
         private bool m_stopServer = false;
         private Thread? m_serverThread = null;
+        private Socket? soc = null;
         public static IPAddress DEFAULT_SERVER = IPAddress.Parse("127.0.0.1");
         public static int DEFAULT_PORT = 31001;
         public static IPEndPoint DEFAULT_IP_END_POINT = new IPEndPoint(DEFAULT_SERVER, DEFAULT_PORT);
@@ -91,6 +92,8 @@ namespace BigDataServerLib
                     return;
                 }
 
+                m_stopServer = false;
+                BaseSockets = [];
                 m_serverThread = new Thread(new ThreadStart(ServerThreadStart));
                 m_serverThread.Start();
             }
@@ -121,7 +124,10 @@ namespace BigDataServerLib
 
                 if (m_serverThread.IsAlive)
                 {
-                    m_serverThread.Abort();
+                    // Still reading a connection request: closing its socket ends that read, and
+                    // the thread then sees the stop.
+                    soc?.Close();
+                    m_serverThread.Join(1000);
                 }
                 m_serverThread = null;
                 m_server = null;
@@ -131,12 +137,15 @@ namespace BigDataServerLib
 
         public void Signal(tas_event tas_e, List<Tuple<string, int>> client_error_list, Dictionary<string, string> add_infos)
         {
-            foreach (TasLiveManagerViewModel mgr in TasLiveManagers)
+            lock (TasLiveManagers)
             {
-                mgr.Signal(tas_e);
-                client_error_list.Add(new(mgr.Name, (int)mgr.Client_Error));
-                foreach (KeyValuePair<string, string> info in mgr.AdditionalInfos)
-                    add_infos.Add(info.Key, info.Value);
+                foreach (TasLiveManagerViewModel mgr in TasLiveManagers)
+                {
+                    mgr.Signal(tas_e);
+                    client_error_list.Add(new(mgr.Name, (int)mgr.Client_Error));
+                    foreach (KeyValuePair<string, string> info in mgr.AdditionalInfos)
+                        add_infos.Add(info.Key, info.Value);
+                }
             }
 
             //Stop TestRun for Errors
@@ -297,7 +306,6 @@ namespace BigDataServerLib
 
         private void ServerThreadStart()
         {
-            Socket? soc = null;
             BaseSocket? socketListener = null;
             while (!m_stopServer)
             {
@@ -324,6 +332,7 @@ namespace BigDataServerLib
                         {
                             byte[] errorCode = Encoding.ASCII.GetBytes(2.ToString("X4"));
                             socketListener.Send(errorCode, errorCode.Length);
+                            socketListener.ClientSocket.Close();
                         }
                         catch (Exception e)
                         {
@@ -347,7 +356,7 @@ namespace BigDataServerLib
             tempTimeLog.StopTimer();
 
             if (mh.MessageObjectName != "ConnectionRequest")
-            { }
+            { socketListener.ClientSocket.Close(); }
             else
             {
                 tempTimeLog = new(TimeSpan.FromSeconds(1), "Reading Message for Connection Request exceeds expectations.", UiMessage.eType.Warning);
@@ -400,6 +409,7 @@ namespace BigDataServerLib
                         {
                         }
                         UiMessage.Display(cr.ClientName, error, UiMessage.eType.Warning);
+                        socketListener.ClientSocket.Close();
                         return;
                     }
                 }
@@ -431,16 +441,19 @@ namespace BigDataServerLib
                 }
                 else if (cr.ClientType == eClientType.Tas)
                 {
-                    if (TasLiveManagers.Any(i => i.Name == socketListener.SocketName))
+                    lock (TasLiveManagers)
                     {
-                        var toKill = TasLiveManagers.Where(i => i.Name == socketListener.SocketName).Single();
-                        toKill.StopLiveManager();
-                        _ = TasLiveManagers.Remove(toKill);
-                    }
+                        if (TasLiveManagers.Any(i => i.Name == socketListener.SocketName))
+                        {
+                            var toKill = TasLiveManagers.Where(i => i.Name == socketListener.SocketName).Single();
+                            toKill.StopLiveManager();
+                            _ = TasLiveManagers.Remove(toKill);
+                        }
 
-                    TasLiveManager tlm = new(socketListener.SocketId, socketListener.SocketName, Settings.ObjectEncoding.Where(i => i.Key == "TasLiveManager").Single().Encoding);
-                    TasLiveManagerViewModel tlmvm = new(tlm, socketListener);
-                    TasLiveManagers.Add(tlmvm);
+                        TasLiveManager tlm = new(socketListener.SocketId, socketListener.SocketName, Settings.ObjectEncoding.Where(i => i.Key == "TasLiveManager").Single().Encoding);
+                        TasLiveManagerViewModel tlmvm = new(tlm, socketListener);
+                        TasLiveManagers.Add(tlmvm);
+                    }
 
                     BaseSockets!.Add(socketListener);
                 }
@@ -492,6 +505,14 @@ namespace BigDataServerLib
                 for (int i = 0; i < markedForDeletion2.Count; i++)
                 {
                     _ = HistoryControlManagers.Remove(markedForDeletion2[i]);
+                }
+            }
+            lock (TasLiveManagers)
+            {
+                foreach (TasLiveManagerViewModel mgr in TasLiveManagers.Where(i => i.IsMarkedForDeletion).ToArray())
+                {
+                    mgr.StopLiveManager();
+                    _ = TasLiveManagers.Remove(mgr);
                 }
             }
         }
