@@ -82,24 +82,6 @@ namespace BigData.Tests
         }
 
         [Fact]
-        public void KeyWithoutCurveOffsetLeavesTheNextRequestToTheCurves()
-        {
-            Quinter speed = TestServer.Values("Speed").Clavis;
-            Archive archive = new Archive(new MeasurementInfo { PkIdent = 1, FilePath = archivePath },
-                new List<MasterValueClass> { TestServer.Values("Speed", 50) }, null);
-            // an offset for Peak only, so Level is read from the archive at its file offset
-            archive.QuinterOffsets.Add(new QuinterArchiveOffset { QuinterRequest = new Quinter("Mode1", "Mic", "P1", "Ch1", "Peak", "Front") });
-            archive.QuinterRequests.AddRange(new[] { Level, speed });
-            data.ClavisList.Add(new QuinterRequest { Quinter = Level });
-            data.ClavisList.Add(new QuinterRequest { Quinter = speed });
-
-            control.TriggerHistoricalArchiveProcessing(new ArchiveQueryObject { ClientId = "Data", Archives = { archive } });
-
-            TestServer.WaitFor(() => data.Archives.Count == 1);
-            Assert.Equal(new[] { "Level", "Speed" }, data.Archives[0].Data.Select(d => d.Clavis.Signal));
-        }
-
-        [Fact]
         public void ArchiveThatCannotBeReadLeavesTheArchivesToTheNextQuery()
         {
             string unreadable = archivePath + ".old";

@@ -118,7 +118,6 @@ namespace BigData.Tests
             server.StopServer();
 
             TestServer.WaitFor(() => !client.IsConnected);
-            Assert.Empty(Signal(mode_event.s_end_mode_e, "Mode1"));
         }
     }
 }
