@@ -60,12 +60,12 @@ namespace BigDataServerLib
         public bool ProcessClientRequests(string clientId, string Eval, eQueryType queryType, ref Dictionary<string, string> AdditionalInfos, Archive archive = null)
         {
             TimerLogging TL = new TimerLogging(new System.TimeSpan(0, 0, 2), "Unexpected Duration: Initial EndOfTest Message Header Receving.", UiMessage.eType.Warning);
-            MessageHeader MessageHeader = MessageHeader.Read(dSocket.Read);
+            MessageHeader messageHeader = MessageHeader.Read(dSocket.Read);
             TL.StopTimer();
 
             // A null object name means the header could not be read as a message, and the call
             // returns false without replying.
-            if (MessageHeader.MessageObjectName != null)
+            if (messageHeader.MessageObjectName != null)
             {
                 // Alien mode opens a new live source for each call. Archive and Curve modes rely
                 // on the archive argument, which must be non-null for them. Any other query type
@@ -95,13 +95,13 @@ namespace BigDataServerLib
                 // next header then decides whether another request follows or evaluation begins.
                 // That header is read before the Eval blocks below run, so they consume it as
                 // their own header.
-                while (MessageHeader.MessageObjectName == "QuinterRequest")
+                while (messageHeader.MessageObjectName == "QuinterRequest")
                 {
                     TL = new TimerLogging(new System.TimeSpan(0, 0, 2), "Unexpected Duration: Quinter Request Receving.", UiMessage.eType.Warning);
-                    QuinterRequest QuinterRequest = global::BigDataClientLib.QuinterRequest.Read(dSocket.Read, MessageHeader);
+                    QuinterRequest quinterRequest = QuinterRequest.Read(dSocket.Read, messageHeader);
                     TL.StopTimer();
 
-                    List<Quinter> list = GetQuinterRequestList(QuinterRequest, ref queryType, archive);
+                    List<Quinter> list = GetQuinterRequestList(quinterRequest, ref queryType, archive);
 
                     foreach (Quinter clavis in list)
                     {
@@ -111,10 +111,10 @@ namespace BigDataServerLib
                         switch (queryType)
                         {
                             case eQueryType.Alien:
-                                found = Alien.FetchData(new QuinterRequest(clavis, QuinterRequest.DataTransformation, QuinterRequest.ExportLimits), mv);
+                                found = Alien.FetchData(new QuinterRequest(clavis, quinterRequest.DataTransformation, quinterRequest.ExportLimits), mv);
                                 break;
                             case eQueryType.Archive:
-                                found = FetchData(archive.Info.FilePath, archive.Info.FileOffset, new QuinterRequest(clavis, QuinterRequest.DataTransformation, QuinterRequest.ExportLimits), mv);
+                                found = FetchData(archive.Info.FilePath, archive.Info.FileOffset, new QuinterRequest(clavis, quinterRequest.DataTransformation, quinterRequest.ExportLimits), mv);
                                 break;
                             case eQueryType.Curve:
                                 // A cached MasterValueClass is sent directly. The file is read
@@ -132,16 +132,16 @@ namespace BigDataServerLib
                                         continue;
                                     }
 
-                                    QuinterArchiveOffset QAC = archive.GetQuinterOffset(clavis);
-                                    if (QAC != null)
+                                    QuinterArchiveOffset quinterOffset = archive.GetQuinterOffset(clavis);
+                                    if (quinterOffset != null)
                                     {
-                                        found = FetchCurve(archive.Info.FilePath, archive.Info.FileOffset, new QuinterRequest(clavis, QuinterRequest.DataTransformation, QuinterRequest.ExportLimits), (ulong)QAC.Offset, mv);
+                                        found = FetchCurve(archive.Info.FilePath, archive.Info.FileOffset, new QuinterRequest(clavis, quinterRequest.DataTransformation, quinterRequest.ExportLimits), (ulong)quinterOffset.Offset, mv);
                                     }
                                     else
                                     {
                                         // A key without a curve offset is read from the archive;
                                         // the other keys and later requests stay Curve queries.
-                                        found = FetchData(archive.Info.FilePath, archive.Info.FileOffset, new QuinterRequest(clavis, QuinterRequest.DataTransformation, QuinterRequest.ExportLimits), mv);
+                                        found = FetchData(archive.Info.FilePath, archive.Info.FileOffset, new QuinterRequest(clavis, quinterRequest.DataTransformation, quinterRequest.ExportLimits), mv);
                                     }
                                 }
                                 break;
@@ -149,7 +149,7 @@ namespace BigDataServerLib
 
                         if (found)
                         {
-                            mvc = mv.ReturnMasterValueClass(QuinterRequest.ExportLimits);
+                            mvc = mv.ReturnMasterValueClass(quinterRequest.ExportLimits);
                         }
 
                         if (mvc != null && mvc.Clavis != null)
@@ -158,8 +158,8 @@ namespace BigDataServerLib
                             // configured encoding. Otherwise the configured encoding is applied.
                             // Both branches end up using the client's encoding. Single() throws if
                             // the settings hold zero or several "MasterValueClass" entries.
-                            if (!TCPServer.Settings.ObjectEncoding.Where(i => i.Key == "MasterValueClass").Single().Encoding.Equals(QuinterRequest.ValuesEncoding))
-                                mvc.PropagateEncoding(QuinterRequest.ValuesEncoding);
+                            if (!TCPServer.Settings.ObjectEncoding.Where(i => i.Key == "MasterValueClass").Single().Encoding.Equals(quinterRequest.ValuesEncoding))
+                                mvc.PropagateEncoding(quinterRequest.ValuesEncoding);
                             else mvc.PropagateEncoding(TCPServer.Settings.ObjectEncoding.Where(i => i.Key == "MasterValueClass").Single().Encoding);
 
                             // We have to fill the ByteBuffer prior we forward the Mvc.
@@ -192,7 +192,7 @@ namespace BigDataServerLib
                     endOfData.Send(dSocket.Send);
                     // read endOfData
                     TL = new TimerLogging(new System.TimeSpan(0, 0, 10), "Unexpected Duration: Concurrent EndOfTest Message Header Receving.", UiMessage.eType.Warning);
-                    MessageHeader = MessageHeader.Read(dSocket.Read);
+                    messageHeader = MessageHeader.Read(dSocket.Read);
                     TL.StopTimer();
 
                     // In Alien mode, MasterValueCount accumulates across every request in this
@@ -204,20 +204,20 @@ namespace BigDataServerLib
                 if (Eval == "EndOfModeEval")
                 {
                     TL = new TimerLogging(new System.TimeSpan(0, 0, 2), "Unexpected Duration: EndOfModeEval Receving.", UiMessage.eType.Warning);
-                    EndOfModeEval EndOfModeEval = global::BigDataClientLib.EndOfModeEval.Read(dSocket.Read, MessageHeader);
+                    EndOfModeEval endOfModeEval = EndOfModeEval.Read(dSocket.Read, messageHeader);
                     TL.StopTimer();
 
-                    if (EndOfModeEval.GetErrorList)
+                    if (endOfModeEval.GetErrorList)
                     {
                         if (queryType == eQueryType.Alien)
                         {
                             // Send a Get Error List.
                             SpaceElevatorTypeWrap.ErrorList BigDataErrorList = new SpaceElevatorTypeWrap.ErrorList();
                             Alien.GetErrorList(BigDataErrorList);
-                            var ErrorList = BigDataErrorList.ReturnErrorList();
-                            ErrorList.Send(dSocket.Send);
+                            var errorList = BigDataErrorList.ReturnErrorList();
+                            errorList.Send(dSocket.Send);
                             BigDataErrorList.Dispose();
-                            if (ErrorList.Errors.Count > 0) UiMessage.Display(clientId, "Client did received Error List with " + ErrorList.Errors.Count + " Error(s).", UiMessage.eType.Ok, false);
+                            if (errorList.Errors.Count > 0) UiMessage.Display(clientId, "Client did received Error List with " + errorList.Errors.Count + " Error(s).", UiMessage.eType.Ok, false);
                         }
                         else
                         {
@@ -236,33 +236,33 @@ namespace BigDataServerLib
 
                     // Set and value uploads are accepted only from live Alien clients. In other
                     // modes the client must not send these parts, or the stream goes out of sync.
-                    if (EndOfModeEval.SetErrorList && queryType == eQueryType.Alien)
+                    if (endOfModeEval.SetErrorList && queryType == eQueryType.Alien)
                     {
                         // Read a Set Error List.
-                        MessageHeader = MessageHeader.Read(dSocket.Read);
-                        BigDataClientLib.ErrorList ErrorList = global::BigDataClientLib.ErrorList.Read(dSocket.Read, MessageHeader);
-                        Alien.SetErrorList(new SpaceElevatorTypeWrap.ErrorList(ErrorList));
-                        if (ErrorList.Errors.Count > 0) UiMessage.Display(clientId, "Client did send Error List with " + ErrorList.Errors.Count + " Error(s).", UiMessage.eType.Ok, false);
+                        messageHeader = MessageHeader.Read(dSocket.Read);
+                        BigDataClientLib.ErrorList errorList = BigDataClientLib.ErrorList.Read(dSocket.Read, messageHeader);
+                        Alien.SetErrorList(new SpaceElevatorTypeWrap.ErrorList(errorList));
+                        if (errorList.Errors.Count > 0) UiMessage.Display(clientId, "Client did send Error List with " + errorList.Errors.Count + " Error(s).", UiMessage.eType.Ok, false);
                     }
 
-                    if (EndOfModeEval.SetMeasurementValues && queryType == eQueryType.Alien)
+                    if (endOfModeEval.SetMeasurementValues && queryType == eQueryType.Alien)
                     {
                         int c = 0;
-                        MessageHeader = MessageHeader.Read(dSocket.Read);
+                        messageHeader = MessageHeader.Read(dSocket.Read);
                         // Values keep arriving until a header names a different object. That
                         // header must belong to the closing EndOfData, which is read next.
-                        while (MessageHeader.MessageObjectName == "MasterValueClass")
+                        while (messageHeader.MessageObjectName == "MasterValueClass")
                         {
-                            MasterValueClass MasterValueClass = global::BigDataClientLib.MasterValueClass.Read(dSocket.Read, MessageHeader, false, true);
+                            MasterValueClass masterValueClass = MasterValueClass.Read(dSocket.Read, messageHeader, false, true);
                             // Set a Mesurement Value.
-                            Alien.SetData(new Mastervalue(MasterValueClass));
+                            Alien.SetData(new Mastervalue(masterValueClass));
                             // Read the next Message Header.
-                            MessageHeader = MessageHeader.Read(dSocket.Read);
+                            messageHeader = MessageHeader.Read(dSocket.Read);
                             c++;
                         }
 
                         // The closing EndOfData is read only to consume it from the stream.
-                        EndOfData EndOfData = global::BigDataClientLib.EndOfData.Read(dSocket.Read, MessageHeader);
+                        EndOfData.Read(dSocket.Read, messageHeader);
                         if (c > 0) UiMessage.Display(clientId, "Client did send " + c + " Measurement Value(s).", UiMessage.eType.Ok, false);
                     }
                 }
@@ -270,20 +270,20 @@ namespace BigDataServerLib
                 if (Eval == "EndOfTestEval")
                 {
                     TL = new TimerLogging(new System.TimeSpan(0, 0, 2), "Unexpected Duration: EndOfTestEval Message Header Receving.", UiMessage.eType.Warning);
-                    EndOfTestEval EndOfTestEval = global::BigDataClientLib.EndOfTestEval.Read(dSocket.Read, MessageHeader);
+                    EndOfTestEval endOfTestEval = EndOfTestEval.Read(dSocket.Read, messageHeader);
                     TL.StopTimer();
 
-                    if (EndOfTestEval.GetErrorList)
+                    if (endOfTestEval.GetErrorList)
                     {
                         if (queryType == eQueryType.Alien)
                         {
                             // Send a Get Error List.
                             SpaceElevatorTypeWrap.ErrorList BigDataErrorList = new SpaceElevatorTypeWrap.ErrorList();
                             Alien.GetErrorList(BigDataErrorList);
-                            var ErrorList = BigDataErrorList.ReturnErrorList();
-                            ErrorList.Send(dSocket.Send);
+                            var errorList = BigDataErrorList.ReturnErrorList();
+                            errorList.Send(dSocket.Send);
                             BigDataErrorList.Dispose();
-                            if (ErrorList.Errors.Count > 0) UiMessage.Display(clientId, "Client did received Error List with " + ErrorList.Errors.Count + " Error(s).", UiMessage.eType.Ok, false);
+                            if (errorList.Errors.Count > 0) UiMessage.Display(clientId, "Client did received Error List with " + errorList.Errors.Count + " Error(s).", UiMessage.eType.Ok, false);
                         }
                         else
                         {
@@ -297,45 +297,45 @@ namespace BigDataServerLib
                         }
                     }
 
-                    if (EndOfTestEval.SetErrorList && queryType == eQueryType.Alien)
+                    if (endOfTestEval.SetErrorList && queryType == eQueryType.Alien)
                     {
                         // Read a Set Error List.
-                        MessageHeader = MessageHeader.Read(dSocket.Read);
-                        BigDataClientLib.ErrorList ErrorList = global::BigDataClientLib.ErrorList.Read(dSocket.Read, MessageHeader);
-                        Alien.SetErrorList(new SpaceElevatorTypeWrap.ErrorList(ErrorList));
-                        if (ErrorList.Errors.Count > 0) UiMessage.Display(clientId, "Client did send Error List with " + ErrorList.Errors.Count + " Error(s).", UiMessage.eType.Ok, false);
+                        messageHeader = MessageHeader.Read(dSocket.Read);
+                        BigDataClientLib.ErrorList errorList = BigDataClientLib.ErrorList.Read(dSocket.Read, messageHeader);
+                        Alien.SetErrorList(new SpaceElevatorTypeWrap.ErrorList(errorList));
+                        if (errorList.Errors.Count > 0) UiMessage.Display(clientId, "Client did send Error List with " + errorList.Errors.Count + " Error(s).", UiMessage.eType.Ok, false);
                     }
 
-                    if (EndOfTestEval.SetMeasurementValues && queryType == eQueryType.Alien)
+                    if (endOfTestEval.SetMeasurementValues && queryType == eQueryType.Alien)
                     {
                         int c = 0;
-                        MessageHeader = MessageHeader.Read(dSocket.Read);
-                        while (MessageHeader.MessageObjectName == "MasterValueClass")
+                        messageHeader = MessageHeader.Read(dSocket.Read);
+                        while (messageHeader.MessageObjectName == "MasterValueClass")
                         {
-                            MasterValueClass MasterValueClass = global::BigDataClientLib.MasterValueClass.Read(dSocket.Read, MessageHeader, false, true);
+                            MasterValueClass masterValueClass = MasterValueClass.Read(dSocket.Read, messageHeader, false, true);
                             // Set a Mesurement Value.
-                            Alien.SetData(new Mastervalue(MasterValueClass));
+                            Alien.SetData(new Mastervalue(masterValueClass));
                             // Read the next Message Header.
-                            MessageHeader = MessageHeader.Read(dSocket.Read);
+                            messageHeader = MessageHeader.Read(dSocket.Read);
                             c++;
                         }
 
-                        var EndOfData = global::BigDataClientLib.EndOfData.Read(dSocket.Read, MessageHeader);
+                        EndOfData.Read(dSocket.Read, messageHeader);
                         if (c > 0) UiMessage.Display(clientId, "Client did send " + c + " Measurement Value(s).", UiMessage.eType.Ok, false);
                     }
 
-                    if (EndOfTestEval.SetAdditionalInfo && queryType == eQueryType.Alien)
+                    if (endOfTestEval.SetAdditionalInfo && queryType == eQueryType.Alien)
                     {
                         // Read Measurement Additional Info.
-                        MessageHeader = MessageHeader.Read(dSocket.Read);
-                        MeasurementInfo MeasurementInfo = global::BigDataClientLib.MeasurementInfo.Read(dSocket.Read, MessageHeader);
-                        if (MeasurementInfo.AdditionalInfo != null)
-                            if (MeasurementInfo.AdditionalInfo.Count > 0)
+                        messageHeader = MessageHeader.Read(dSocket.Read);
+                        MeasurementInfo measurementInfo = MeasurementInfo.Read(dSocket.Read, messageHeader);
+                        if (measurementInfo.AdditionalInfo != null)
+                            if (measurementInfo.AdditionalInfo.Count > 0)
                             {
                                 // The caller's dictionary is replaced only when the client sends
                                 // at least one entry. Otherwise it is left unchanged.
-                                AdditionalInfos = MeasurementInfo.AdditionalInfo;
-                                UiMessage.Display(clientId, "Client did send Additional Infot with " + MeasurementInfo.AdditionalInfo.Count + " Entry(s).", UiMessage.eType.Ok, false);
+                                AdditionalInfos = measurementInfo.AdditionalInfo;
+                                UiMessage.Display(clientId, "Client did send Additional Infot with " + measurementInfo.AdditionalInfo.Count + " Entry(s).", UiMessage.eType.Ok, false);
                             }
                     }
                 }
