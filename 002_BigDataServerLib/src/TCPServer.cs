@@ -131,7 +131,7 @@ namespace BigDataServerLib
                 }
                 m_serverThread = null;
                 m_server = null;
-                StopAllSocketListers();
+                StopAllSocketListeners();
             }
         }
 
@@ -173,11 +173,11 @@ namespace BigDataServerLib
 
         }
 
-        private void Init(IPEndPoint ipNport)
+        private void Init(IPEndPoint ipEndPoint)
         {
             try
             {
-                m_server = new TcpListener(ipNport);
+                m_server = new TcpListener(ipEndPoint);
             }
             catch (Exception ex)
             {
@@ -229,7 +229,7 @@ namespace BigDataServerLib
                     var creationData = new EventSourceCreationData(sourceName, logName);
                     EventLog.CreateEventSource(creationData);
                 }
-                using var newEvent = new EventLog(logName, ".", sourceName);
+                using (var newEvent = new EventLog(logName, ".", sourceName))
                 {
                     newEvent.WriteEntry(msg, eType);
                 }
@@ -283,17 +283,17 @@ namespace BigDataServerLib
                 }
             }
         }
-        private void StopAllSocketListers()
+        private void StopAllSocketListeners()
         {
             if (BaseSockets != null)
             {
-                foreach (BaseSocket wait in BaseSockets)
+                foreach (BaseSocket baseSocket in BaseSockets)
                 {
                     try
                     {
-                        wait.ClientSocket.Shutdown(SocketShutdown.Both);
-                        wait.ClientSocket.Close();
-                        wait.ClientSocket.Dispose();
+                        baseSocket.ClientSocket.Shutdown(SocketShutdown.Both);
+                        baseSocket.ClientSocket.Close();
+                        baseSocket.ClientSocket.Dispose();
                     }
                     catch (Exception)
                     {
@@ -330,7 +330,7 @@ namespace BigDataServerLib
                         UiMessage.Display("Id", text, UiMessage.eType.Error);
                         try
                         {
-                            byte[] errorCode = Encoding.ASCII.GetBytes(2.ToString("X4"));
+                            byte[] errorCode = Encoding.ASCII.GetBytes(MessageHeader.Version.ToString("X4"));
                             socketListener.Send(errorCode, errorCode.Length);
                             socketListener.ClientSocket.Close();
                         }
@@ -473,7 +473,7 @@ namespace BigDataServerLib
         private void PurgingManagers()
         {
             List<HistoryDataManagerViewModel> markedForDeletion = [];
-            List<HistoryControlManagerViewModel> markedForDeletion2 = [];
+            List<HistoryControlManagerViewModel> controlManagersMarkedForDeletion = [];
 
             lock (HistoryDataManagers)
             {
@@ -498,13 +498,13 @@ namespace BigDataServerLib
                 {
                     if (mgr.IsMarkedForDeletion || !mgr.MSocket.CheckForConnection(mgr.Name))
                     {
-                        markedForDeletion2.Add(mgr);
+                        controlManagersMarkedForDeletion.Add(mgr);
                         mgr.StopControlManager();
                     }
                 }
-                for (int i = 0; i < markedForDeletion2.Count; i++)
+                for (int i = 0; i < controlManagersMarkedForDeletion.Count; i++)
                 {
-                    _ = HistoryControlManagers.Remove(markedForDeletion2[i]);
+                    _ = HistoryControlManagers.Remove(controlManagersMarkedForDeletion[i]);
                 }
             }
             lock (TasLiveManagers)
