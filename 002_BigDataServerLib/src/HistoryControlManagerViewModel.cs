@@ -92,13 +92,13 @@ namespace BigDataServerLib
                 int MessageHeaderEmpty = 0;
                 while (MSocket.ClientSocket.Connected & isConnected)
                 {
-                    MessageHeader messageH = MessageHeader.Read(new Message.ReadBytes(MSocket.Read));
+                    MessageHeader messageH = MessageHeader.Read(MSocket.Read);
                     if (messageH.MessageObjectName is null) { MessageHeaderEmpty++;
                         if (MessageHeaderEmpty > 5) { isConnected = false; IsMarkedForDeletion = true; Display(this.Name, "Received empty Message Header from control client '" + this.Name + "': Terminating", eType.Exception, true); } }
 
                     if (messageH.MessageObjectName == "ControlSocketCommand")
                     {
-                        ControlSocketCommand csc = ControlSocketCommand.Read(new Message.ReadBytes(MSocket.Read), messageH);
+                        ControlSocketCommand csc = ControlSocketCommand.Read(MSocket.Read, messageH);
                         switch (csc.CommandType)
                         {
                             case eSocketCommandType.StopDataServices:
@@ -116,24 +116,24 @@ namespace BigDataServerLib
                             case eSocketCommandType.GetStatus:
                                 foreach (HistoryDataManagerViewModel clientConnection in TCPServer.HistoryDataManagers)
                                 {
-                                    clientConnection._historyDataManager.Send(new Message.SendBytes(MSocket.Send));
+                                    clientConnection._historyDataManager.Send(MSocket.Send);
                                 };
                                 break;
                             case eSocketCommandType.GetStatusService:
                                 if (TCPServer.HistoryDataManagers.Any(i => i.Name == csc.ClientId) == true) { 
                                     var client = TCPServer.HistoryDataManagers.Where(i => i.Name == csc.ClientId).Single();
-                                    client._historyDataManager.Send(new Message.SendBytes(MSocket.Send));
+                                    client._historyDataManager.Send(MSocket.Send);
                                 };
                                 break;
                             case eSocketCommandType.StopAndRemoveDataService:
                                 if (TCPServer.HistoryDataManagers.Any(i => i.Name == csc.ClientId) == true) {
                                     var client = TCPServer.HistoryDataManagers.Where(i => i.Name == csc.ClientId).Single(); 
-                                    csc.Send(new Message.SendBytes(client.MSocket.Send)); 
+                                    csc.Send(client.MSocket.Send); 
                                     client.IsMarkedForDeletion = true;
                                 };
                                 if (TCPServer.HistoryControlManagers.Any(i => i.Name == csc.ClientId) == true) {
                                     var client = TCPServer.HistoryControlManagers.Where(i => i.Name == csc.ClientId).Single();
-                                    csc.Send(new Message.SendBytes(client.MSocket.Send));
+                                    csc.Send(client.MSocket.Send);
                                     client.IsMarkedForDeletion = true;
                                     if (csc.ClientId == this.Name) isConnected = false;//If kill request tailored to the history control manager, shut 'er down...
                                 };
@@ -143,7 +143,7 @@ namespace BigDataServerLib
 
                     if (messageH.MessageObjectName == "SqlQueryObject")
                     {
-                        SqlQueryObject SQO = SqlQueryObject.Read(new Message.ReadBytes(MSocket.Read), messageH);
+                        SqlQueryObject SQO = SqlQueryObject.Read(MSocket.Read, messageH);
 
                         if (!(SQO.Line is null))
                         { 
@@ -157,8 +157,7 @@ namespace BigDataServerLib
                         bool foundClient = TCPServer.HistoryDataManagers.Any(i => i.Name == SQO.ClientId);
                         if (foundClient == false)//Wait for data client to connect if control clients beats it to the punch. 
                         { 
-                            Task delay = Task.Run(() => { Task.Delay(5000).Wait(); });
-                            delay.Wait();
+                            Task.Delay(5000).Wait();
                             foundClient = TCPServer.HistoryDataManagers.Any(i => i.Name == SQO.ClientId);
                         }
 
@@ -181,7 +180,7 @@ namespace BigDataServerLib
 
                     if (messageH.MessageObjectName == "ArchiveQueryObject")
                     {
-                        ArchiveQueryObject AQO = ArchiveQueryObject.Read(new Message.ReadBytes(MSocket.Read), messageH);
+                        ArchiveQueryObject AQO = ArchiveQueryObject.Read(MSocket.Read, messageH);
 
                         if (TCPServer.HistoryDataManagers.Any(i => i.Name == AQO.ClientId) == true)
                         {
@@ -203,19 +202,19 @@ namespace BigDataServerLib
 
                     if (messageH.MessageObjectName == "QuinterRequestList")
                     {
-                        QuinterRequestList QRL = QuinterRequestList.Read(new Message.ReadBytes(MSocket.Read), messageH);
+                        QuinterRequestList QRL = QuinterRequestList.Read(MSocket.Read, messageH);
                         if (TCPServer.HistoryDataManagers.Any(i => i.Name == QRL.ClientId) == true) { 
                             var hdm = TCPServer.HistoryDataManagers.Where(i => i.Name == QRL.ClientId).Single();
                             Task<bool> task = Task.Factory.StartNew<bool>(() => hdm.IsProcessingArchivesIsReady());
                             if (task.Wait(TimeSpan.FromMilliseconds(TCPServer.Settings.WaitForClientRequests)))
-                            { QRL.Send(new Message.SendBytes(hdm.MSocket.Send)); }
+                            { QRL.Send(hdm.MSocket.Send); }
                             else Display(this.Name, "The server is currently processing an earlier query request for client '" + hdm.Name + "'", eType.Error, true);
                         };
                     }
 
                     if (messageH.MessageObjectName == "ControlSocketMessage")
                     {
-                        ControlSocketMessage CSM = ControlSocketMessage.Read(new Message.ReadBytes(MSocket.Read), messageH);
+                        ControlSocketMessage.Read(MSocket.Read, messageH);
                     }
 
                     if (messageH.MessageObjectName == "EndOfCommunication")
@@ -226,7 +225,7 @@ namespace BigDataServerLib
 
                     if (messageH.MessageObjectName == "ConnectionRequest")
                     {
-                        ConnectionRequest CR = ConnectionRequest.Read(new Message.ReadBytes(MSocket.Read), messageH);
+                        ConnectionRequest.Read(MSocket.Read, messageH);
                     }
 
                 }
