@@ -82,11 +82,11 @@ namespace BigDataClientLib
                 throw new CommunicationSquenceViolation(typeof(T).Name, mh.MessageObjectName);
             }
 
-            byte[] x = ReadBytes(mh.NrBytesOfFollowingMessage);
-            byte[] b = null;
+            byte[] objectBytes = ReadBytes(mh.NrBytesOfFollowingMessage);
+            byte[] valueBytes = null;
             if (mh.TotalNrBytesOfFollowingMessage != mh.NrBytesOfFollowingMessage)
             {
-                b = ReadBytes(mh.TotalNrBytesOfFollowingMessage - mh.NrBytesOfFollowingMessage);
+                valueBytes = ReadBytes(mh.TotalNrBytesOfFollowingMessage - mh.NrBytesOfFollowingMessage);
             }
 
             T obj = default(T);
@@ -94,7 +94,7 @@ namespace BigDataClientLib
             if (writeToFile && !string.IsNullOrEmpty(writePath))
             {
                 mh.WriteToFile(writePath);
-                UtilFunctions.WriteToFile(x, b, writePath);
+                UtilFunctions.WriteToFile(objectBytes, valueBytes, writePath);
             }
 
             if (returnObject)
@@ -102,15 +102,15 @@ namespace BigDataClientLib
                 switch (mh.ObjectEncoding)
                 {
                     case eObjectEncoding.JSON:
-                        obj = Encoding.UTF8.GetString(x, 0, mh.NrBytesOfFollowingMessage).Deserialize<T>();
+                        obj = Encoding.UTF8.GetString(objectBytes, 0, mh.NrBytesOfFollowingMessage).Deserialize<T>();
                         break;
                     case eObjectEncoding.JSONARY:
-                        obj = Encoding.UTF8.GetString(x, 0, mh.NrBytesOfFollowingMessage).Deserialize<T>();
-                        if (obj is MasterValueClass && b != null)
-                            (obj as MasterValueClass).FillFloatArrays(b);
+                        obj = Encoding.UTF8.GetString(objectBytes, 0, mh.NrBytesOfFollowingMessage).Deserialize<T>();
+                        if (obj is MasterValueClass && valueBytes != null)
+                            (obj as MasterValueClass).FillFloatArrays(valueBytes);
                         break;
                     default:
-                        obj = Encoding.UTF8.GetString(x, 0, mh.NrBytesOfFollowingMessage).Deserialize<T>();
+                        obj = Encoding.UTF8.GetString(objectBytes, 0, mh.NrBytesOfFollowingMessage).Deserialize<T>();
                         break;
                 }
             }

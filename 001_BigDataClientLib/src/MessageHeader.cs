@@ -30,20 +30,17 @@ namespace BigDataClientLib
 
         public void Send(Message.SendBytes SendBytes)
         {
-            MessageHeader headerOfAMessage = this;
             // getting the bytes used for the encoding of the binary export
             string con = Version.ToString("X4") +
-                headerOfAMessage.MessageObjectName.Length.ToString("X4") +
-                headerOfAMessage.MessageObjectName +
-                ((int)headerOfAMessage.ObjectEncoding).ToString("X4") +
+                MessageObjectName.Length.ToString("X4") +
+                MessageObjectName +
+                ((int)ObjectEncoding).ToString("X4") +
                 NrBytesOfFollowingMessage.ToString("X8") +
                 TotalNrBytesOfFollowingMessage.ToString("X8") +
                 AdditionalInfo.Length.ToString("X4") +
                 AdditionalInfo;
 
-            Encoding ascii = Encoding.ASCII;
-            byte[] s = ascii.GetBytes(con);
-            SendBytes(s);
+            SendBytes(Encoding.ASCII.GetBytes(con));
         }
 
         public byte[] ToBytes()
@@ -58,8 +55,7 @@ namespace BigDataClientLib
                         this.AdditionalInfo.Length.ToString("X4") +
                         this.AdditionalInfo;
 
-            byte[] s = Encoding.ASCII.GetBytes(con);
-            return s;
+            return Encoding.ASCII.GetBytes(con);
         }
 
         public void WriteToFile(string fileName)
@@ -98,7 +94,7 @@ namespace BigDataClientLib
 
             s = ByteReader(4);
             int iObjEncoding = int.Parse(Encoding.ASCII.GetString(s, 0, 4), System.Globalization.NumberStyles.HexNumber);
-            mh.ObjectEncoding = (eObjectEncoding)Enum.Parse(typeof(eObjectEncoding), iObjEncoding.ToString());
+            mh.ObjectEncoding = (eObjectEncoding)iObjEncoding;
 
             s = ByteReader(8);
             string numberText = Encoding.ASCII.GetString(s, 0, 8);
@@ -151,7 +147,7 @@ namespace BigDataClientLib
 
                     s = reader.ReadBytes(4);
                     int iObjEncoding = int.Parse(Encoding.ASCII.GetString(s, 0, 4), System.Globalization.NumberStyles.HexNumber);
-                    mh.ObjectEncoding = (eObjectEncoding)Enum.Parse(typeof(eObjectEncoding), iObjEncoding.ToString());
+                    mh.ObjectEncoding = (eObjectEncoding)iObjEncoding;
 
                     s = reader.ReadBytes(8);
                     string numberText = Encoding.ASCII.GetString(s, 0, 8);
