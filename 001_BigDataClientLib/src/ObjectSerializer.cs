@@ -45,7 +45,6 @@ namespace BigDataClientLib
 					}
 					catch (Exception ex)
 					{
-						string message = filename + " could not be serialized. Please see the log file for details.";
 						UiMessage.Display(@"TCPServer: Serialize ",
 							filename + @": " + ex.Message, UiMessage.eType.Error, false);
 					}
@@ -53,7 +52,6 @@ namespace BigDataClientLib
 			}
 			catch (Exception ex)
 			{
-				string message = filename + " could not be serialized. Please see the log file for details.";
 				UiMessage.Display(@"TCPServer: Serialize ",
 					filename + @": " + ex.Message, UiMessage.eType.Error, false);
 			}
@@ -78,7 +76,6 @@ namespace BigDataClientLib
 					}
 					catch (Exception ex)
 					{
-						string message = filename + " could not be deserialized. Please see the log file for details.";
 						UiMessage.Display(@"TCPServer: Deserialize ",
 							filename + @": " + ex.Message, UiMessage.eType.Error, false);
 						return DefaultInstance();
@@ -89,7 +86,7 @@ namespace BigDataClientLib
 			{
 				UiMessage.Display(@"TCPServer: Deserialize ",
 					filename + @" was not found. Please see the log file for details.", UiMessage.eType.Error, false);
-				return CreateNewLog(filename);
+				return CreateNewFile(filename);
 			}
 			catch (Exception ex)
 			{
@@ -100,7 +97,7 @@ namespace BigDataClientLib
 			}
 		}
 
-		private static T CreateNewLog(string path)
+		private static T CreateNewFile(string path)
 		{
 			T t = new T();
 			// Setting the path makes Serialize write to the same file that was not found, so the
