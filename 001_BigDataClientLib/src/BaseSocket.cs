@@ -61,24 +61,24 @@ namespace BigDataClientLib
 		/// </summary>
 		public int Send(byte[] byteBuffer, int nrBytes)
 		{
-			int nrOfBytesRead = 0;
+			int nrOfBytesSent = 0;
 			try
 			{
 				// A count of 0 sends the whole buffer.
 				if (nrBytes == 0)
 				{
-					nrOfBytesRead = ClientSocket.Send(byteBuffer, SocketFlags.None);
+					nrOfBytesSent = ClientSocket.Send(byteBuffer, SocketFlags.None);
 				}
 				else
 				{
-					nrOfBytesRead = ClientSocket.Send(byteBuffer, nrBytes, SocketFlags.None);
+					nrOfBytesSent = ClientSocket.Send(byteBuffer, nrBytes, SocketFlags.None);
 				}
 
-				return nrOfBytesRead;
+				return nrOfBytesSent;
 			}
 			catch (SocketException)
 			{
-				return nrOfBytesRead;
+				return nrOfBytesSent;
 			}
 		}
 

@@ -62,7 +62,7 @@ namespace BigDataClientLib
             List<MasterValueClass> measurementData = new List<MasterValueClass>();
             // With a mode given, only that mode's requests are used; an unknown mode returns an
             // empty list and sends no request.
-            List<QuinterRequest> clavisListToUse = new List<QuinterRequest>();
+            List<QuinterRequest> clavisListToUse;
 
             if(mode != null)
             {

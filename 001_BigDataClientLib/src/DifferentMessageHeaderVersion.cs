@@ -13,9 +13,9 @@ namespace BigDataClientLib
 
             // Whichever side has the lower version is named as the one that needs updating.
             if (localVersion > externalVersion)
-                return text += "The entity you are trying to communicate with needs to be updated. (BigDataClientLib Outdated)";
+                return text + "The entity you are trying to communicate with needs to be updated. (BigDataClientLib Outdated)";
             else
-                return text += "Your entity needs to be updated to be able to communicate with the target entity. (BigDataClientLib Outdated)";
+                return text + "Your entity needs to be updated to be able to communicate with the target entity. (BigDataClientLib Outdated)";
         }
 
         public DifferentMessageHeaderVersion(int localVersion, int externalVersion) : base(MessageText(localVersion, externalVersion))

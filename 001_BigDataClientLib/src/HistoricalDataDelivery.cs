@@ -25,7 +25,7 @@ namespace BigDataClientLib
         {
             this.dataGetter = historicalDataGetter;
             receiveDataDelegate = receiveData;
-            Delivery = new Thread(PollingFactory);
+            Delivery = new Thread(PollingLoop);
         }
 
 
@@ -64,7 +64,7 @@ namespace BigDataClientLib
         /// <summary>
         /// processes the data after starting delivery. To stop delivery of data the StopDelivery() function has to be called.
         /// </summary>
-        private void PollingFactory()
+        private void PollingLoop()
         {
             DateTime previousTime = DateTime.Now;
 
